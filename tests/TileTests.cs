@@ -74,6 +74,29 @@ namespace ItemRecommender.Tests
             Assert.Equal("Build path:\n  Brilliant Behemoth* 0/1 > Alien Head 0/1 > 57 Leaf Clover 0/1\n" + Hint, View.Tile(Hud));
         }
 
+        // Damage and proc items on the page being built, by the saved state.
+        int DamageSteps()
+        {
+            string page = Array.Find(File.ReadAllLines(Path.Combine(ConfigDir, "ItemRecommender.state.txt")), l => l.StartsWith("page="));
+            return Array.FindAll(page.Substring(5).Split(','), st => "DP".Contains(Roles.Get(st.Split(':')[0], 0).Role)).Length;
+        }
+
+        [Fact]
+        public void LatePageFocus_SharesPageThreeOnwardByRole()
+        {
+            StartCommando();
+            Press(KeyCode.F8);
+            Assert.Equal(4, DamageSteps());   // pages 1 and 2 are balanced
+            Assert.StartsWith("Build path 3:", Press(KeyCode.F8));
+            Assert.Equal(3, DamageSteps());   // sustain
+
+            StartCommando(seed: 2);
+            Plugin.LatePageFocus.Value = "damage";
+            Press(KeyCode.F8);
+            Press(KeyCode.F8);
+            Assert.Equal(5, DamageSteps());
+        }
+
         [Fact]
         public void PageState_IsKeptForTheSameRunAndBodyOnly()
         {
