@@ -105,7 +105,7 @@ namespace Example
                 else if (n.StartsWith("Count")) line += " " + Text(content, n);
                 else if (n.StartsWith("Sep")) line += " " + Text(content, n) + " ";
             }
-            if (line.Length > 0) sb.Append("  ").Append(line).Append('\n');
+            if (line.Length > 0) sb.Append("  ").Append(line.Trim()).Append('\n');
             return sb.ToString();
         }
     }

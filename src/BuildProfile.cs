@@ -16,8 +16,7 @@ namespace ItemRecommender
         const int CapPenalty = -10;
         const int MinStacks = 3;   // a build of fewer role stacks leans on nothing yet
 
-        readonly Dictionary<string, int> held = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<string, char> roleOf = new Dictionary<string, char>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, (int Stacks, char Role)> held = new Dictionary<string, (int, char)>(StringComparer.OrdinalIgnoreCase);
         int total;
 
         public static BuildProfile Of(CharacterBody body)
@@ -29,8 +28,7 @@ namespace ItemRecommender
                 ItemDef def = ItemCatalog.GetItemDef(index);
                 int stacks = body.inventory.GetItemCountPermanent(index);
                 if (!def || stacks <= 0) continue;
-                profile.held[def.name] = stacks;
-                profile.roleOf[def.name] = Roles.Get(def.name, 0).Role;
+                profile.held[def.name] = (stacks, Roles.Get(def.name, 0).Role);
                 profile.total += stacks;
             }
             return profile;
@@ -44,8 +42,8 @@ namespace ItemRecommender
             int own = 0, defence = 0;
             foreach (var pair in held)
             {
-                if (roleOf[pair.Key] == 'H') defence += pair.Value;
-                if (roleOf[pair.Key] == role && !advice.RuleHaves.Contains(pair.Key)) own += pair.Value;
+                if (pair.Value.Role == 'H') defence += pair.Value.Stacks;
+                if (pair.Value.Role == role && !advice.RuleHaves.Contains(pair.Key)) own += pair.Value.Stacks;
             }
 
             if (own >= MinStacks && own * 3 >= total)
@@ -62,7 +60,7 @@ namespace ItemRecommender
             }
 
             int cap = Roles.Cap(item);
-            if (held.TryGetValue(item, out int have) && have >= cap)
+            if (held.TryGetValue(item, out var have) && have.Stacks >= cap)
             {
                 advice.Bonus += CapPenalty;
                 advice.Notes.Add(german

@@ -98,19 +98,13 @@ namespace RoR2
             name != null && byName.TryGetValue(name, out EquipmentIndex index) ? index : EquipmentIndex.None;
     }
 
-    public struct PickupIndex : IEquatable<PickupIndex>
+    public struct PickupIndex
     {
         public readonly int value;
 
         public PickupIndex(int value) => this.value = value;
 
         public static readonly PickupIndex none = new PickupIndex(-1);
-
-        public bool Equals(PickupIndex other) => value == other.value;
-        public override bool Equals(object obj) => obj is PickupIndex p && Equals(p);
-        public override int GetHashCode() => value;
-        public static bool operator ==(PickupIndex a, PickupIndex b) => a.value == b.value;
-        public static bool operator !=(PickupIndex a, PickupIndex b) => a.value != b.value;
     }
 
     public sealed class PickupDef
