@@ -18,7 +18,7 @@ namespace Example
             Console.WriteLine("Settings menu: " + ModSettingsManager.Options.Count + " options");
 
             // A Commando with a few items; the tile appears under the objective panel.
-            game.Give("CritGlasses", 3);
+            game.Give("CritGlasses", 10);
             game.Give("Syringe", 2);
             game.Give("BleedOnHit", 1);
             game.Give("Hoof", 1);

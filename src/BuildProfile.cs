@@ -46,6 +46,11 @@ namespace ItemRecommender
                 if (pair.Value.Role == role && !advice.RuleHaves.Contains(pair.Key)) own += pair.Value.Stacks;
             }
 
+            // A capped item's own stacks lean on nothing, or the lean would cancel its cap penalty.
+            int cap = Roles.Cap(item);
+            bool capped = held.TryGetValue(item, out var have) && have.Stacks >= cap;
+            if (capped && !advice.RuleHaves.Contains(item)) own -= have.Stacks;
+
             if (own >= MinStacks && own * 3 >= total)
             {
                 advice.Bonus += own * 2 >= total ? 2 * LeanBonus : LeanBonus;
@@ -59,8 +64,7 @@ namespace ItemRecommender
                 advice.BuildReasons.Add(german ? "Dein Build hat noch keine Verteidigung." : "Your build has no defence yet.");
             }
 
-            int cap = Roles.Cap(item);
-            if (held.TryGetValue(item, out var have) && have.Stacks >= cap)
+            if (capped)
             {
                 advice.Bonus += CapPenalty;
                 advice.Notes.Add(german

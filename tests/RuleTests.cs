@@ -121,6 +121,11 @@ ShieldOnly !!> Seed | w | bad
             Assert.Equal((-10, 0), (crit.Bonus, crit.Tier));
             Assert.Equal("Already at its cap (10x) – more stacks add nothing.", crit.Notes[0]);
             Assert.Empty(Get(null, "Medkit", mixed).BuildReasons);
+
+            Advice capped = Get(null, "CritGlasses", Profile(("CritGlasses", 10), ("Bear", 2)));   // its own stacks are the lean
+            Assert.Equal((-10, 0, 0), (capped.Bonus, capped.Tier, capped.BuildReasons.Count));
+            Advice below = Get(null, "CritGlasses", Profile(("CritGlasses", 9), ("Bear", 2)));
+            Assert.Equal((12, 2), (below.Bonus, below.Tier));
         }
 
         [Fact]
