@@ -51,11 +51,12 @@ namespace ItemRecommender
             DateTime stamp;
             try
             {
+                if (!File.Exists(path)) return; // missing file (its date is a placeholder): keep whatever is loaded
                 stamp = File.GetLastWriteTimeUtc(path);
             }
             catch
             {
-                return; // missing file: keep whatever is loaded
+                return; // unreadable date: keep whatever is loaded
             }
             // Only inequality is checked, so restoring an older file with an earlier timestamp
             // also triggers a reload.

@@ -895,7 +895,8 @@ namespace ItemRecommender
             if (genPage != null && genPage.Count >= GenSize) return genPage;
             // The page number only advances when a fresh page starts, so topping up a page keeps
             // its number.
-            if (genPage == null) { genPage = new List<PathStep>(); genNumber++; }
+            bool fresh = genPage == null;
+            if (fresh) { genPage = new List<PathStep>(); genNumber++; }
 
             System.Func<string, int> count = n => PickerPatches.PlayerCount(body, n);
             BuildProfile profile = BuildProfile.Of(body);   // how you play (damage, health, skill, ...)
@@ -955,7 +956,7 @@ namespace ItemRecommender
             bool started = genNumber >= 3;                        // the focus only applies from page three on
             int f, forms, stats;
             int d, skills;
-            if (focus == "damage")
+            if (focus == "damage" && started)
             {
                 f = 5; forms = 1; d = 0; stats = 1; skills = 1;
             }
@@ -1012,8 +1013,9 @@ namespace ItemRecommender
             fill(r => r == 'D' || r == 'P', f);
             fill(r => true, GenSize);
 
-            // Returning null makes Refresh fall back to the last file page without a page number.
-            if (genPage.Count == 0) { genPage = null; return null; }   // nothing left to offer: let the file page stand
+            // Returning null makes Refresh fall back to the last file page without a page number;
+            // a fresh page that stays empty gives its number back.
+            if (genPage.Count == 0) { genPage = null; if (fresh) genNumber--; return null; }   // nothing left to offer: let the file page stand
 
             // role sections on the finished page (damage and power block first, skills and the rest last)
             genPage.Sort((a, b) => RoleOrder(Roles.Get(a.Item, 0).Role).CompareTo(RoleOrder(Roles.Get(b.Item, 0).Role)));
