@@ -494,7 +494,7 @@ namespace ItemRecommender
             shownSteps = null;
             currentItem = null;
 
-            System.Func<string, int> count = name => PickerPatches.PlayerCount(body, name);
+            Func<string, int> count = name => PickerPatches.PlayerCount(body, name);
             BuildProfile profile = BuildProfile.Of(body);   // how you play (damage, health, skill, ...)
             HashSet<string> candidates = new HashSet<string>(Plugin.Data.CandidateItems(bodyName), StringComparer.OrdinalIgnoreCase);
             candidates.UnionWith(Roles.Items);
@@ -709,7 +709,7 @@ namespace ItemRecommender
                 done ? new Color(0.45f, 0.95f, 0.45f) : isCurrent ? Palette.Gold : step.Optional ? new Color(0.55f, 0.75f, 1f) : new Color(0.8f, 0.8f, 0.8f));
             count.alignment = TextAlignmentOptions.Center;
             count.overflowMode = TextOverflowModes.Overflow;   // the count box is wider than the icon
-            count.text = anyOrder ? have + "x" : System.Math.Min(have, step.Target) + "/" + step.Target;
+            count.text = anyOrder ? have + "x" : Math.Min(have, step.Target) + "/" + step.Target;
             // The count box is 32 wide and starts left of the icon so its text centers under it.
             Ui.Fixed(count.rectTransform, new Vector2(x - (CountH + 1f) / 2f, y - Icon), new Vector2(32f, CountH));
             row.Add(count.rectTransform);
@@ -898,7 +898,7 @@ namespace ItemRecommender
             bool fresh = genPage == null;
             if (fresh) { genPage = new List<PathStep>(); genNumber++; }
 
-            System.Func<string, int> count = n => PickerPatches.PlayerCount(body, n);
+            Func<string, int> count = n => PickerPatches.PlayerCount(body, n);
             BuildProfile profile = BuildProfile.Of(body);   // how you play (damage, health, skill, ...)
 
             // items on file pages after page one get a bonus; items already on the page are not offered again
@@ -934,17 +934,17 @@ namespace ItemRecommender
                 // Uncommon (green and void green) steps ask for up to three more copies, all other
                 // tiers up to five; the target never passes the item's cap. Example: holding 2 of
                 // a cap 4 item gives target min(2 + 3, 4) = 4.
-                int cap = def.tier == ItemTier.Tier2 || def.tier == ItemTier.VoidTier2 ? 3 : 5;
+                int extra = def.tier == ItemTier.Tier2 || def.tier == ItemTier.VoidTier2 ? 3 : 5;
                 // Consensus dominates the score: each consensus point is worth ten, each advice
                 // tier eight, each synergy reason five. Example: consensus 3, tier 2, one reason,
                 // no bonus, holding 1 scores 30 + 16 + 5 - 1 = 50.
-                int score = info.Consensus * PageSize + a.Tier * 8 + a.SynergyReasons.Count * 5 + a.Bonus
+                int score = info.Consensus * 10 + a.Tier * 8 + a.SynergyReasons.Count * 5 + a.Bonus
                     + (fromFile.Contains(name) ? 6 : 0)            // items the file lists on a later page
-                    - System.Math.Min(have, PageSize) - (rare ? 15 : 0)
-                    - (lastPageItems.Contains(name) ? 20 : pageBeforeItems.Contains(name) ? PageSize : 0);   // recently shown items are pushed back
+                    - Math.Min(have, 10) - (rare ? 15 : 0)
+                    - (lastPageItems.Contains(name) ? 20 : pageBeforeItems.Contains(name) ? 10 : 0);   // recently shown items are pushed back
                 // Rare is always false at this point because rare tiers were skipped above, so
                 // every generated step is required.
-                cands.Add(new Cand { Role = info.Role, Rare = rare, Score = score, Step = new PathStep { Item = name, Target = System.Math.Min(have + cap, max), Optional = rare } });
+                cands.Add(new Cand { Role = info.Role, Rare = rare, Score = score, Step = new PathStep { Item = name, Target = Math.Min(have + extra, max), Optional = rare } });
             }
             cands.Sort((a, b) => b.Score.CompareTo(a.Score));
 
@@ -954,19 +954,19 @@ namespace ItemRecommender
             // genNumber was already advanced for the page being built, so pages one and two always
             // use the balanced split.
             bool started = genNumber >= 3;                        // the focus only applies from page three on
-            int f, forms, stats;
-            int d, skills;
+            int damage, forms, stats;
+            int health, skills;
             if (focus == "damage" && started)
             {
-                f = 5; forms = 1; d = 0; stats = 1; skills = 1;
+                damage = 5; forms = 1; health = 0; stats = 1; skills = 1;
             }
             else if (focus == "balanced" || !started)
             {
-                f = 4; forms = 1; d = 1; stats = 1; skills = 1;
+                damage = 4; forms = 1; health = 1; stats = 1; skills = 1;
             }
             else
             {
-                f = 3; forms = 1; d = 1; stats = 1; skills = 2;   // sustain
+                damage = 3; forms = 1; health = 1; stats = 1; skills = 2;   // sustain
             }
 
             int rareLeft = 2;   // at most two rare steps per page, each of a different role
@@ -977,9 +977,9 @@ namespace ItemRecommender
             foreach (PathStep st in genPage)
             {
                 char r = Roles.Get(st.Item, 0).Role;
-                if (r == 'D' || r == 'P') f--;
+                if (r == 'D' || r == 'P') damage--;
                 else if (r == 'F') forms--;
-                else if (r == 'H') d--;
+                else if (r == 'H') health--;
                 else if (r == 'S') skills--;
                 else stats--;
                 if (st.Optional) { rareLeft--; rareRoles.Add(r); }
@@ -988,7 +988,7 @@ namespace ItemRecommender
             // Each fill takes at most n candidates of the matching roles in score order, stopping
             // when the page holds GenSize steps. Used marks keep a candidate from being added
             // twice across calls.
-            System.Func<System.Func<char, bool>, int, bool> fill = (match, n) =>
+            Func<Func<char, bool>, int, bool> fill = (match, n) =>
             {
                 for (int i = 0; i < cands.Count && n > 0 && genPage.Count < GenSize; i++)
                 {
@@ -1007,10 +1007,10 @@ namespace ItemRecommender
             // damage, and the final call pads the page with the best remaining candidates of any
             // role.
             fill(r => r == 'F', forms);
-            fill(r => r == 'H', d);
+            fill(r => r == 'H', health);
             fill(r => r == 'S', skills);
             fill(r => r == 'U' || r == 'M', stats);
-            fill(r => r == 'D' || r == 'P', f);
+            fill(r => r == 'D' || r == 'P', damage);
             fill(r => true, GenSize);
 
             // Returning null makes Refresh fall back to the last file page without a page number;
