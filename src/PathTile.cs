@@ -417,15 +417,15 @@ namespace ItemRecommender
             List<PathStep> page = null;
             // Skipped items drop out of the base page, so skipping every base item lets an empty
             // page count as complete.
-            var base0 = filePages[0].FindAll(st => !skipped.Contains(st.Item));
+            var basePage = filePages[0].FindAll(st => !skipped.Contains(st.Item));
             // Skipping the start page, or meeting every required base item, moves the tile past
             // page one for good in this run.
-            bool startComplete = skipStart || Complete(body, base0);
+            bool startComplete = skipStart || Complete(body, basePage);
             onStartPage = !startComplete;
             // With live pages off, a finished base page is followed by the last file page, which
             // carries no page number.
             if (!startComplete || !Plugin.LivePages.Value)
-                page = startComplete ? filePages[filePages.Count - 1] : base0;
+                page = startComplete ? filePages[filePages.Count - 1] : basePage;
             else
                 page = GeneratedPage(body, bodyName, german, filePages);
 
@@ -498,8 +498,8 @@ namespace ItemRecommender
             BuildProfile profile = BuildProfile.Of(body);   // how you play (damage, health, skill, ...)
             HashSet<string> candidates = new HashSet<string>(Plugin.Data.CandidateItems(bodyName), StringComparer.OrdinalIgnoreCase);
             candidates.UnionWith(Roles.Items);
-            List<KeyValuePair<int, string>> greens = new List<KeyValuePair<int, string>>();   // score, item
-            List<KeyValuePair<int, string>> reds = new List<KeyValuePair<int, string>>();
+            List<KeyValuePair<int, string>> commons = new List<KeyValuePair<int, string>>();   // score, item
+            List<KeyValuePair<int, string>> uncommons = new List<KeyValuePair<int, string>>();
             foreach (string name in candidates)
             {
                 ItemIndex i = ItemCatalog.FindItemIndex(name);
@@ -515,17 +515,17 @@ namespace ItemRecommender
                 // Items at their cap are left out of the rarity rows.
                 if (have >= Roles.Cap(name)) continue;   // a full pool is finished; it is never suggested again
                 KeyValuePair<int, string> kv = new KeyValuePair<int, string>(Roles.Score(name, a, have), name);
-                (def.tier == ItemTier.Tier1 ? greens : reds).Add(kv);
+                (def.tier == ItemTier.Tier1 ? commons : uncommons).Add(kv);
             }
-            greens.Sort((a, b) => b.Key.CompareTo(a.Key));
-            reds.Sort((a, b) => b.Key.CompareTo(a.Key));
+            commons.Sort((a, b) => b.Key.CompareTo(a.Key));
+            uncommons.Sort((a, b) => b.Key.CompareTo(a.Key));
 
             // Configured row sizes outside three to eight are clamped.
             int rowSize = Mathf.Clamp(Plugin.RarityRowSize.Value, 3, 8);   // three to eight items per row
             var rows = new List<List<string>>
             {
-                Roles.TopMixed(greens, kv => kv.Value, rowSize, rowSize - 3).ConvertAll(kv => kv.Value),
-                Roles.TopMixed(reds, kv => kv.Value, rowSize, rowSize - 3).ConvertAll(kv => kv.Value),
+                Roles.TopMixed(commons, kv => kv.Value, rowSize, rowSize - 3).ConvertAll(kv => kv.Value),
+                Roles.TopMixed(uncommons, kv => kv.Value, rowSize, rowSize - 3).ConvertAll(kv => kv.Value),
             };
 
             // signature: rebuild only when the body, the view width or an item count changes
@@ -684,8 +684,8 @@ namespace ItemRecommender
         void Step(PathStep step, int have, int index, bool isCurrent, float x, float y, List<RectTransform> row)
         {
             // A negative target marks a count only step, so it never shows as met or dimmed.
-            bool anyOrder = step.Target < 0;   // no target - counted, but never shown as n/1
-            bool done = !anyOrder && have >= step.Target;
+            bool countOnly = step.Target < 0;   // no target - counted, but never shown as n/1
+            bool done = !countOnly && have >= step.Target;
 
             Image icon = Ui.MakeImage(content, "Icon" + index, null);
             Ui.Fixed(icon.rectTransform, new Vector2(x, y), new Vector2(Icon, Icon));
@@ -709,9 +709,9 @@ namespace ItemRecommender
                 done ? new Color(0.45f, 0.95f, 0.45f) : isCurrent ? Palette.Gold : step.Optional ? new Color(0.55f, 0.75f, 1f) : new Color(0.8f, 0.8f, 0.8f));
             count.alignment = TextAlignmentOptions.Center;
             count.overflowMode = TextOverflowModes.Overflow;   // the count box is wider than the icon
-            count.text = anyOrder ? have + "x" : Math.Min(have, step.Target) + "/" + step.Target;
+            count.text = countOnly ? have + "x" : Math.Min(have, step.Target) + "/" + step.Target;
             // The count box is 32 wide and starts left of the icon so its text centers under it.
-            Ui.Fixed(count.rectTransform, new Vector2(x - (CountH + 1f) / 2f, y - Icon), new Vector2(32f, CountH));
+            Ui.Fixed(count.rectTransform, new Vector2(x - (32f - Icon) / 2f, y - Icon), new Vector2(32f, CountH));
             row.Add(count.rectTransform);
         }
 
