@@ -16,7 +16,7 @@ using UnityEngine.EventSystems;
 namespace ItemRecommender
 {
     [BepInPlugin(Guid, Name, Version)]
-    [BepInDependency("com.rune580.riskofoptions", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(RiskOfOptionsCompat.Guid, BepInDependency.DependencyFlags.SoftDependency)]
     public sealed class Plugin : BaseUnityPlugin
     {
         public const string Guid = "Landania.ItemRecommender";
@@ -116,7 +116,7 @@ namespace ItemRecommender
 
             // The soft dependency is checked by GUID before touching RiskOfOptionsCompat, so its
             // types are only loaded when that plugin is present.
-            if (BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey("com.rune580.riskofoptions"))
+            if (BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey(RiskOfOptionsCompat.Guid))
             {
                 try { RiskOfOptionsCompat.Setup(Path.GetDirectoryName(Info.Location)); }
                 catch (Exception e) { Logger.LogWarning("Risk of Options setup failed: " + e.Message); }
@@ -330,10 +330,10 @@ namespace ItemRecommender
             Transform legendT = panel.transform.Find("ItemRecommenderLegend");
             if (applies && Plugin.ShowLegend.Value)
             {
-                string surviName = body ? Language.GetString(body.baseNameToken) : null;
+                string survivorName = body ? Language.GetString(body.baseNameToken) : null;
                 Legend legend = Legend.GetOrCreate(panel);
                 legend.gameObject.SetActive(true);
-                legend.SetTexts(surviName, german);
+                legend.SetTexts(survivorName, german);
             }
             else if (legendT) legendT.gameObject.SetActive(false);
         }
